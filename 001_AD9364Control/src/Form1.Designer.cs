@@ -519,6 +519,7 @@ namespace AD9364_Control
             this.Controls.Add(this.zedGraph_FFT);
             this.Name = "Form1";
             this.Text = "AD9364 Control";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
             this.groupBox_AD9364.ResumeLayout(false);
             this.groupBox_AD9364.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDown_ad_gain)).EndInit();

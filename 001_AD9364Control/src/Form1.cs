@@ -327,6 +327,10 @@ namespace AD9364_Control
                 {
                     Console.WriteLine(DateTime.Now.ToLongTimeString() + " Start File Processing");
                     ffttimer.Stop();
+                    if (save)
+                        sysaLia.zaldeRel.stream_readData_ms(source, t, filepath, true);
+                    else
+                        sysaLia.zaldeRel.stream_writeData_ms(source, t, filepath, true);
                     Console.WriteLine(DateTime.Now.ToLongTimeString() + " Stop File Processing");
                     ffttimer.Start();
                     file_running = false;
@@ -542,7 +546,7 @@ namespace AD9364_Control
                             // (1) Read Data from AD9364
                             //-----------------------------------------
                             byte[] samples;
-                            brDLL_FMCOMMS4.brFMCOMMS4.readRxSamplePacket(source, fft_size, out samples, false);
+                            sysaLia.zaldeRel.stream_readData_array(source, fft_size, out samples, false);
 
                             //-----------------------------------------
                             // (2) create PointerList 
@@ -767,7 +771,7 @@ namespace AD9364_Control
         private void button1_Click(object sender, EventArgs e)
         {
             byte[] samples;
-            if (brDLL_FMCOMMS4.brFMCOMMS4.readRxSamplePacket("usb", 512, out samples, true))
+            if (sysaLia.zaldeRel.stream_readData_array("usb", 512, out samples, true))
                 Console.WriteLine("ok");
             else
                 Console.WriteLine("fehler");

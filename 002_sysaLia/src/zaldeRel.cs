@@ -66,7 +66,7 @@ namespace sysaLia
         */
         public bool OpenInterface()
         {
-            // if_open mirrors the last open or close result, and every instance method uses it as
+            // if_open holds whether the interface is open, and every instance method uses it as
             // its precondition.
             if_open = prot_if.io_if.OpenInterface();
             return if_open;
@@ -83,8 +83,8 @@ namespace sysaLia
             // gives it time to notice before the interface goes away.
             prot_if.io_if.stopXfer = true;          // to be really sure; this is done even if no streaming process was running before
             System.Threading.Thread.Sleep(10);
-            if_open = prot_if.io_if.CloseInterface();
-            return if_open;
+            if_open = !prot_if.io_if.CloseInterface();
+            return !if_open;
         }
 
 
