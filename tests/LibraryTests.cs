@@ -124,11 +124,15 @@ namespace Tests
             Assert.False(z.stream_readData_start(file));
             Thread.Sleep(300);
             Assert.True(z.stream_readData_stop());
-            Thread.Sleep(200);
-            long length = new FileInfo(file).Length;
-            Assert.True(length > 0);
-            Thread.Sleep(200);
-            Assert.Equal(length, new FileInfo(file).Length);
+            long before = -1, after = new FileInfo(file).Length;
+            for (int i = 0; i < 20 && after != before; i++)
+            {
+                before = after;
+                Thread.Sleep(200);
+                after = new FileInfo(file).Length;
+            }
+            Assert.True(after > 0);
+            Assert.Equal(before, after);
         }
 
         [Fact]

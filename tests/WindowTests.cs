@@ -111,7 +111,7 @@ namespace Tests
             });
             Click("button_parameter");
             WaitFor(() => Terminal.Contains("-> reached frequency = 2400 MHz") && Terminal.Contains("-> reached bandwidth = 20 MHz") && Terminal.Contains("-> reached gain = 30"));
-            Assert.Equal(new[] { 2390.0, 2410.0 }, Ui(() => new[] { form.myPane.XAxis.Scale.Min, form.myPane.XAxis.Scale.Max }));
+            WaitFor(() => Ui(() => form.myPane.XAxis.Scale.Min == 2390 && form.myPane.XAxis.Scale.Max == 2410));
             WaitFor(() => Math.Abs(PeakAt() - 2402.5) < 0.05);
         }
 

@@ -21,7 +21,7 @@ namespace BoardStandIn {
         double centre = 100e6, bandwidth = 10e6, gain = 10;
         TcpListener commands, stream;
 
-        /// <summary>Bytes that the last ended stream connection sent to the board.</summary>
+        /// <summary>Bytes that the last stream connection which sent any brought, once it ended.</summary>
         public long Received { get; private set; }
 
         public static void Main() {
@@ -42,7 +42,6 @@ namespace BoardStandIn {
 
         static TcpListener Listen(int port, Action<TcpClient> serve) {
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             new Thread(() => {
                 try {
@@ -187,9 +186,10 @@ namespace BoardStandIn {
                 } catch (Exception) {
                 }
             }
-            if (received > 0)
+            if (received > 0) {
                 Console.WriteLine("stream: received " + received + " bytes");
-            Received = received;
+                Received = received;
+            }
         }
 
         /// <summary>
