@@ -21,17 +21,28 @@ namespace Tests
         static Control StartUiThread()
         {
             Control marshal = null;
+            Exception failure = null;
             ManualResetEvent ready = new ManualResetEvent(false);
             Thread thread = new Thread(() =>
             {
-                marshal = new Control();
-                marshal.CreateControl();
+                try
+                {
+                    marshal = new Control();
+                    marshal.CreateControl();
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                }
                 ready.Set();
-                Application.Run();
+                if (failure == null)
+                    Application.Run();
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.WaitOne();
+            if (failure != null)
+                throw failure;
             return marshal;
         }
 
@@ -58,7 +69,15 @@ namespace Tests
 
         void Click(string button) { Ui(() => Get<Button>(button).PerformClick()); }
         string Terminal { get { return Ui(() => form.textBox_terminal.Text); } }
-        PointPairList Points { get { return Ui(() => new PointPairList(Get<PointPairList>("chanlist"))); } }
+        // the spectrum worker refills the list meanwhile; a copy that meets it counts as empty
+        PointPairList Points
+        {
+            get
+            {
+                try { return Ui(() => new PointPairList(Get<PointPairList>("chanlist"))); }
+                catch (InvalidOperationException) { return new PointPairList(); }
+            }
+        }
 
         static void WaitFor(Func<bool> condition)
         {
