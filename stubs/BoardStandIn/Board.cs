@@ -19,7 +19,6 @@ namespace BoardStandIn {
 
         readonly Dictionary<int, byte[]> flash = new Dictionary<int, byte[]>();
         double centre = 100e6, bandwidth = 10e6, gain = 10;
-        TcpListener commands, stream;
 
         /// <summary>Bytes that the last stream connection which sent any brought, once it ended.</summary>
         public long Received { get; private set; }
@@ -31,16 +30,11 @@ namespace BoardStandIn {
         }
 
         public void Start() {
-            commands = Listen(CommandPort, ServeCommands);
-            stream = Listen(StreamPort, ServeStream);
+            Listen(CommandPort, ServeCommands);
+            Listen(StreamPort, ServeStream);
         }
 
-        public void Stop() {
-            commands.Stop();
-            stream.Stop();
-        }
-
-        static TcpListener Listen(int port, Action<TcpClient> serve) {
+        static void Listen(int port, Action<TcpClient> serve) {
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             new Thread(() => {
@@ -52,7 +46,6 @@ namespace BoardStandIn {
                 } catch (SocketException) {
                 }
             }) { IsBackground = true }.Start();
-            return listener;
         }
 
         void ServeCommands(TcpClient client) {
@@ -137,7 +130,7 @@ namespace BoardStandIn {
                 centre = Math.Min(Math.Max(BitConverter.ToDouble(payload, 1), 70e6), 6000e6);
                 bandwidth = Math.Min(Math.Max(BitConverter.ToDouble(payload, 9), 0.2e6), 56e6);
                 gain = Math.Min(Math.Max(BitConverter.ToDouble(payload, 17), 0), 73);
-                Console.WriteLine("AD9364: connector " + payload[0] + ", " + centre / 1e6 + " MHz, " + bandwidth / 1e6 + " MHz, " + gain + " dB");
+                Console.WriteLine("AD9364: connector " + payload[0] + ", " + centre / 1e6 + " MHz, " + bandwidth / 1e6 + " MHz, " + gain + " dB; the stream's tone lies at " + (centre + bandwidth / 8) / 1e6 + " MHz");
                 byte[] reached = new byte[24];
                 BitConverter.GetBytes(centre).CopyTo(reached, 0);
                 BitConverter.GetBytes(bandwidth).CopyTo(reached, 8);
