@@ -55,13 +55,12 @@ namespace sysaLia {
         /// </summary>
         public bool writeFlashMemory(byte unit, byte flash, int address, string file) {
             byte[] feedback;
-            byte[] data;
-            if (!readFile(file, out data))
+            byte[] attachment;
+            byte[] head = new byte[5];
+            head[0] = flash;
+            BitConverter.GetBytes(address).CopyTo(head, 1);
+            if (!fileAttachment(head, file, out attachment))
                 return false;
-            byte[] attachment = new byte[5 + data.Length];
-            attachment[0] = flash;
-            BitConverter.GetBytes(address).CopyTo(attachment, 1);
-            data.CopyTo(attachment, 5);
             return protocol_template(unit, Protocol_Constants.cmd_writeflash, attachment, out feedback);
         }
 
@@ -92,12 +91,9 @@ namespace sysaLia {
         /// </summary>
         public bool ReKonf_File(byte target, string file) {
             byte[] feedback;
-            byte[] data;
-            if (!readFile(file, out data))
+            byte[] attachment;
+            if (!fileAttachment(new byte[] { target }, file, out attachment))
                 return false;
-            byte[] attachment = new byte[1 + data.Length];
-            attachment[0] = target;
-            data.CopyTo(attachment, 1);
             return protocol_template(Protocol_Constants.id_steuereinheit, Protocol_Constants.cmd_ctrl_rekonf_direct, attachment, out feedback);
         }
 
@@ -139,10 +135,16 @@ namespace sysaLia {
             return true;
         }
 
-        private bool readFile(string file, out byte[] data) {
-            data = null;
+        /// <summary>
+        /// The attachment is head followed by the file's bytes.
+        /// </summary>
+        private bool fileAttachment(byte[] head, string file, out byte[] attachment) {
+            attachment = null;
             try {
-                data = File.ReadAllBytes(file);
+                byte[] data = File.ReadAllBytes(file);
+                attachment = new byte[head.Length + data.Length];
+                head.CopyTo(attachment, 0);
+                data.CopyTo(attachment, head.Length);
                 return true;
             } catch (Exception) {
                 if (info)
