@@ -180,6 +180,30 @@ namespace Tests
         }
 
         [Fact]
+        public void A_board_that_goes_off_fails_commands_and_streams_and_is_reached_again()
+        {
+            byte[] samples;
+            string file = Path.GetTempFileName();
+            zaldeRel z = Open();
+            Assert.True(z.ctrl_heartbeat("ctrl"));
+            new Thread(() => { Thread.Sleep(300); Board.Stop(); }).Start();
+            try
+            {
+                Assert.False(Within(() => zaldeRel.stream_readData_size(Ip, uint.MaxValue, file, false)));
+                for (int i = 0; i < 3; i++)
+                    Assert.False(Within(() => z.ctrl_heartbeat("ctrl")));
+                Assert.False(z.stream_readData_array(100, out samples));
+                Assert.False(zaldeRel.stream_writeData_array(Ip, 100, new byte[100], false));
+            }
+            finally
+            {
+                Board.Start();
+                File.Delete(file);
+            }
+            Assert.True(z.ctrl_heartbeat("ctrl"));
+        }
+
+        [Fact]
         public void Streams_over_COM_are_refused()
         {
             byte[] samples;

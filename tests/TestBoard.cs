@@ -30,6 +30,16 @@ namespace Tests
             return Board.Received;
         }
 
+        /// <summary>Runs a call that must end within 5 s and returns its result.</summary>
+        public static bool Within(Func<bool> call)
+        {
+            bool result = true;
+            Thread thread = new Thread(() => result = call()) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(5000), "the call hangs");
+            return result;
+        }
+
         public static string TempFile(byte[] content)
         {
             string path = System.IO.Path.GetTempFileName();

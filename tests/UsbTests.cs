@@ -62,6 +62,15 @@ namespace Tests
             Assert.Equal(100000, new FileInfo(file).Length);
             Assert.True(zaldeRel.stream_readData_ms("usb", 200, file, false));
             Assert.True(new FileInfo(file).Length > 0);
+            Board.Stop();
+            try
+            {
+                Assert.False(Within(() => zaldeRel.stream_readData_array("usb", 2048, out samples, false)));
+            }
+            finally
+            {
+                Board.Start();
+            }
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace sysaLia {
         /// </summary>
         SerialPort COM;
         byte[] rxdatabuffer;
-        int buffercount;
+        volatile int buffercount;
         bool info;
         bool _stopXfer;
 
@@ -127,15 +127,18 @@ namespace sysaLia {
 
             try {
                 //sende requestbuffer die Anfrage an den Controller
+                // The request is counted apart from buffercount, and buffercount is reset first,
+                // so reply bytes that arrive while the request goes out are kept.
+                int sent = 0;
                 buffercount = 0;
-                while (buffercount < requestbuffer.Length) {
-                    if ((requestbuffer.Length - buffercount) > Protocol_Constants.tx_ctrl_packetsize)
+                while (sent < requestbuffer.Length) {
+                    if ((requestbuffer.Length - sent) > Protocol_Constants.tx_ctrl_packetsize)
                         length = Protocol_Constants.tx_ctrl_packetsize;
                     else
-                        length = requestbuffer.Length - buffercount;
-                    Array.Copy(requestbuffer, buffercount, buffer, 0, length);
+                        length = requestbuffer.Length - sent;
+                    Array.Copy(requestbuffer, sent, buffer, 0, length);
                     COM.Write(buffer, 0, length);
-                    buffercount += length;
+                    sent += length;
                     if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard) {
                         if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct ||
                             requestbuffer[5] == Protocol_Constants.cmd_readflash) {
@@ -146,10 +149,12 @@ namespace sysaLia {
                 }
 
                 //warte auf die Antwort vom vom Controller
-                buffercount = 0;
-                // Waits until the receive handler has stored the 11 header bytes. There is no time
-                // limit here.
+                // Waits until the receive handler has stored the 11 header bytes, at most the
+                // port's read timeout.
+                DateTime t0 = DateTime.Now;
                 while (buffercount < 11) {
+                    if ((DateTime.Now - t0).TotalMilliseconds > COM.ReadTimeout)
+                        return false;
                     System.Threading.Thread.Sleep(10);
                 }
 
@@ -171,11 +176,16 @@ namespace sysaLia {
                     return false;
 
                 // m is the last count shown, so one progress dot is printed each time more data
-                // has arrived.
+                // has arrived. The reply fails when no byte arrives within the port's read timeout.
                 int m = 0;
+                t0 = DateTime.Now;
                 while (buffercount < (datalength + 11)) {
-                    if (buffercount > m) {
+                    if (buffercount <= m) {
+                        if ((DateTime.Now - t0).TotalMilliseconds > COM.ReadTimeout)
+                            return false;
+                    } else {
                         m = buffercount;
+                        t0 = DateTime.Now;
                         if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard) {
                             if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct ||
                                 requestbuffer[5] == Protocol_Constants.cmd_readflash) {
@@ -219,8 +229,7 @@ namespace sysaLia {
                 datalen = sp.BytesToRead;
                 if (rxdatabuffer.Length < buffercount + datalen)
                     Array.Resize(ref rxdatabuffer, buffercount + datalen);
-                sp.Read(rxdatabuffer, buffercount, datalen);
-                buffercount += datalen;
+                buffercount += sp.Read(rxdatabuffer, buffercount, datalen);
             } catch (Exception) {
                 if (info)
                     Console.WriteLine("... command exception ...");

@@ -139,8 +139,8 @@ namespace sysaLia
             // is known.
             receivebuffer = new Byte[2 * tcp_packetsize];
             // Connects lazily and reuses the connection. Any failure below closes it, so the next
-            // command reconnects.
-            if (tcpclient_para == null || !tcpclient_para.Connected)
+            // command reconnects. A client closed before it ever connected has no socket left.
+            if (tcpclient_para == null || tcpclient_para.Client == null || !tcpclient_para.Connected)
             {
                 try
                 {
@@ -202,6 +202,10 @@ namespace sysaLia
                 while (i < 11)
                 {
                     temp = tcp_para.Read(buffer, 0, tcp_packetsize);
+                    // A read of zero bytes means the peer closed the connection. The catch below
+                    // then ends the command.
+                    if (temp == 0)
+                        throw new IOException("connection closed");
                     Array.Copy(buffer, 0, receivebuffer, i, temp);
                     i = i + temp;
                     if (requestbuffer[1] == 0x02 && requestbuffer[2] == 0x02)
@@ -243,10 +247,10 @@ namespace sysaLia
                 while (i < replylength)
                 {
                     temp = tcp_para.Read(buffer, 0, tcp_packetsize);
-                    // A read of zero bytes means the peer closed the connection. The loop ends
-                    // with whatever has arrived.
+                    // A read of zero bytes means the peer closed the connection before the whole
+                    // reply arrived. The catch below then ends the command.
                     if (temp == 0)
-                        break;
+                        throw new IOException("connection closed");
                     // Grows the buffer by doubling, but never beyond replylength, and always at
                     // least enough for this read. For example, 2920 with 1460 more needed at i =
                     // 2920 becomes min(replylength, 5840).
@@ -268,6 +272,12 @@ namespace sysaLia
             {
                 if (info)
                     Console.WriteLine("... command exception ...");
+                // The connection is closed, so a reply that comes late cannot be read by the next
+                // command.
+                if (tcp_para != null)
+                    tcp_para.Close();
+                if (tcpclient_para != null)
+                    tcpclient_para.Close();
                 return false;
             }
             return true;
@@ -285,7 +295,8 @@ namespace sysaLia
             Read_Array = new Byte[numberOfBytes];
             byte_array = new Byte[numberOfBytes];
 
-            XferThread(true);
+            if (!XferThread(true))
+                return false;
 
             try
             {
@@ -331,9 +342,7 @@ namespace sysaLia
                     Console.WriteLine("... command exception ...");
                 return false;
             }
-            XferThread(false);
-
-            return true;
+            return XferThread(false);
         }
 
         public bool stream_setData_size(UInt32 numberOfBytes, string filepath)
@@ -362,10 +371,10 @@ namespace sysaLia
                     File.Delete(filepath);
                 filestream = new FileStream(filepath, FileMode.Create, FileAccess.Write);
                 filewriter = new BinaryWriter(filestream);
-                XferThread(true);
+                bool ok = XferThread(true);
                 filewriter.Close();
                 filestream.Close();
-                return true;
+                return ok;
             }
             catch (Exception)
             {
@@ -379,9 +388,9 @@ namespace sysaLia
         /// XferBytes already includes this packet, so the packet starts at XferBytes -
         /// packetlength. Once the count passes IO_bytes, only the part up to IO_bytes is kept. For
         /// example, with IO_bytes 3000 and XferBytes 4380 after the third 1460-byte read, 1460 +
-        /// 3000 - 4380 = 80 bytes are kept.
+        /// 3000 - 4380 = 80 bytes are kept. Returns false when the packet could not be stored.
         /// </summary>
-        private void handleRxData(ref byte[] packet, int packetlength)
+        private bool handleRxData(ref byte[] packet, int packetlength)
         {
             try
             {
@@ -400,7 +409,9 @@ namespace sysaLia
             {
                 if (info)
                     Console.WriteLine("... command exception ...");
+                return false;
             }
+            return true;
         }
         
         private bool readFile2Data(string filepath)
@@ -412,10 +423,10 @@ namespace sysaLia
                     return false;
                 filestream = new FileStream(filepath, FileMode.Open, FileAccess.Read);
                 filereader = new BinaryReader(filestream);
-                XferThread(false);
+                bool ok = XferThread(false);
                 filereader.Close();
                 filestream.Close();
-                return true;
+                return ok;
             }
             catch (Exception)
             {
@@ -517,23 +528,26 @@ namespace sysaLia
 		
         /// <summary>
         /// Runs synchronously on the caller's thread. RxNTx true receives and false transmits. Mode
-        /// and limits come from the fields set by the public stream_ methods.
+        /// and limits come from the fields set by the public stream_ methods. Returns false when
+        /// the stream connection fails or breaks, or received data cannot be stored.
         /// </summary>
-        public void XferThread(bool RxNTx)
+        public bool XferThread(bool RxNTx)
         {
             Byte[] Buffer = new Byte[tcp_packetsize];
+            bool ok = true;
+            bool resend = false;
 			
 			// The count is reset for each transfer, because the stop check and the offsets depend
 			// on it.
 			XferBytes = 0;
-            if (tcpclient_stream == null || !tcpclient_stream.Connected)
+            if (tcpclient_stream == null || tcpclient_stream.Client == null || !tcpclient_stream.Connected)
             {
                 try
                 {
                     tcpclient_stream = new System.Net.Sockets.TcpClient();
                     System.IAsyncResult result = tcpclient_stream.BeginConnect(IPAddress.Parse(io_interface), tcp_port_stream, null, null);
-                    // If the stream connection fails, the method returns without moving any data.
-                    // File callers still report success.
+                    // If the stream connection fails, the method returns false without moving any
+                    // data.
                     result.AsyncWaitHandle.WaitOne(500);
                     if (!result.IsCompleted)
                     {
@@ -541,7 +555,7 @@ namespace sysaLia
                             Console.WriteLine(DateTime.Now.ToLongTimeString() + " could not connect to stream device");
                         if (tcpclient_stream != null)
                             tcpclient_stream.Close();
-                        return;
+                        return false;
                     }
                     // The short 50 ms timeouts let a stalled read throw and return to the loop.
                     // The stop check then runs, so a time-limited transfer can end even with no
@@ -558,14 +572,14 @@ namespace sysaLia
                         tcp_stream.Close();
                     if (tcpclient_stream != null)
                         tcpclient_stream.Close();
-                    return;
+                    return false;
                 }
             }
             System.Threading.Thread.Sleep(5);
             // Time is counted from after the connection and the 5 ms pause, not from the call.
             t0 = DateTime.Now;
-            int bytesCount;
-            while (!checkStopCondition())
+            int bytesCount = 0;
+            while (ok && !checkStopCondition())
             {
                 if (RxNTx)
                 {	// Receive Data
@@ -575,11 +589,15 @@ namespace sysaLia
                         // Counted before handleRxData, which relies on this already including the
                         // current packet.
                         XferBytes += bytesCount;
-
-                        handleRxData(ref Buffer, bytesCount);
+                        // A read of zero bytes means the board closed the stream. That, or a packet
+                        // that cannot be stored, ends the transfer as failed.
+                        ok = bytesCount > 0 && handleRxData(ref Buffer, bytesCount);
                     }
                     catch (Exception)
                     {
+                        // A read that timed out is tried again while the connection stands. A
+                        // broken connection ends the transfer as failed.
+                        ok = tcpclient_stream.Connected;
                         if (info)
                             Console.WriteLine(DateTime.Now.ToLongTimeString() + " ethernet read exception");
                     }
@@ -587,15 +605,20 @@ namespace sysaLia
                 else	// Transmit Data
                 {
                     // Buffer is replaced by the generated packet. A null packet with length 0 ends
-                    // up as an empty write.
-                    generateTxData(tcp_packetsize, out Buffer, out bytesCount);
+                    // up as an empty write. A packet whose write failed is sent again instead.
+                    if (!resend)
+                        generateTxData(tcp_packetsize, out Buffer, out bytesCount);
                     try
                     {
                         tcp_stream.Write(Buffer, 0, bytesCount);
                         XferBytes += bytesCount;
+                        resend = false;
                     }
                     catch (Exception e)
                     {
+                        // A write that timed out is tried again while the connection stands. A
+                        // broken connection ends the transfer as failed.
+                        resend = ok = tcpclient_stream.Connected;
                         if (info)
                             Console.WriteLine(DateTime.Now.ToLongTimeString() + " ethernet write exception" + e);
                     }
@@ -616,6 +639,7 @@ namespace sysaLia
                 if (info)
                     Console.WriteLine(DateTime.Now.ToLongTimeString() + " could not close stream connection");
             }
+            return ok;
 		}
         #endregion
         #endregion

@@ -31,6 +31,11 @@ namespace sysaLia {
         /// handleRxData and generateTxData use it as the offset into the caller's data.
         /// </summary>
         private double XferBytes;
+        /// <summary>
+        /// Set when a receive transfer fails or a received packet cannot be stored. It ends the
+        /// stream, and the receive fails.
+        /// </summary>
+        bool XferFailed;
         bool RxNTx;
         CyUSBEndPoint DataEP;
 
@@ -141,6 +146,9 @@ namespace sysaLia {
                 return false;
 
             } catch (Exception) {
+                // The list is released here too, as when no board matches.
+                if (usbDevices != null)
+                    usbDevices.Dispose();
                 if (info)
                     Console.WriteLine("... command exception ...");
                 return false;
@@ -197,47 +205,50 @@ namespace sysaLia {
             if (target.Equals("EEPROM")) {
                 FileStream filestream;
                 filestream = new FileStream(filepath, FileMode.Open, FileAccess.Read);
-                // The file length is cast to int, so files of 2 GB or more do not fit.
-                int firmware_filelength = (int)filestream.Length;
-                int firmware_rest = 0;
-                int buffer_length = 1024;
-                int firmware_length;
-                int firmware_pogrammAddress;
-                byte[] buffer = new byte[buffer_length];
-                // This is a do-while, so an empty file still sends one zero-length write at offset
-                // 0.
-                do {
-                    // The last chunk reads only the bytes that remain, so no chunk runs past the
-                    // end of the file.
-                    if (firmware_filelength - firmware_rest < buffer_length)
-                        firmware_length = filestream.Read(buffer, 0, firmware_filelength - firmware_rest);
-                    else
-                        firmware_length = filestream.Read(buffer, 0, buffer_length);
+                // The file is closed however the download ends.
+                try {
+                    // The file length is cast to int, so files of 2 GB or more do not fit.
+                    int firmware_filelength = (int)filestream.Length;
+                    int firmware_rest = 0;
+                    int buffer_length = 1024;
+                    int firmware_length;
+                    int firmware_pogrammAddress;
+                    byte[] buffer = new byte[buffer_length];
+                    // This is a do-while, so an empty file still sends one zero-length write at offset
+                    // 0.
+                    do {
+                        // The last chunk reads only the bytes that remain, so no chunk runs past the
+                        // end of the file.
+                        if (firmware_filelength - firmware_rest < buffer_length)
+                            firmware_length = filestream.Read(buffer, 0, firmware_filelength - firmware_rest);
+                        else
+                            firmware_length = filestream.Read(buffer, 0, buffer_length);
 
-                    // Once the offset reaches 0xFFFF, wValue becomes 4 and wIndex keeps only the
-                    // low 16 bits of the offset. For example, offset 66560 is sent as wValue 4 and
-                    // wIndex 1024.
-                    if (firmware_rest >= 0xFFFF)
-                        firmware_pogrammAddress = 4;
-                    else
-                        firmware_pogrammAddress = 0;
+                        // Once the offset reaches 0xFFFF, wValue becomes 4 and wIndex keeps only the
+                        // low 16 bits of the offset. For example, offset 66560 is sent as wValue 4 and
+                        // wIndex 1024.
+                        if (firmware_rest >= 0xFFFF)
+                            firmware_pogrammAddress = 4;
+                        else
+                            firmware_pogrammAddress = 0;
 
+                        if (info)
+                            Console.Write(".");
+                        // wValue carries the upper-area selector, and wIndex carries the byte offset
+                        // of this chunk within the file.
+                        if (!VendorRequest(Protocol_Constants.WRITE_I2C_EEPROM, 0x00, (ushort)firmware_pogrammAddress, (ushort)firmware_rest, 
+                                           firmware_length, buffer)) {
+                            return false;
+                        }
+                        // firmware_rest is the number of bytes already written. It doubles as the
+                        // offset of the next chunk.
+                        firmware_rest += firmware_length;
+                    } while (firmware_rest < firmware_filelength);
                     if (info)
-                        Console.Write(".");
-                    // wValue carries the upper-area selector, and wIndex carries the byte offset
-                    // of this chunk within the file.
-                    if (!VendorRequest(Protocol_Constants.WRITE_I2C_EEPROM, 0x00, (ushort)firmware_pogrammAddress, (ushort)firmware_rest, 
-                                       firmware_length, buffer)) {
-                        filestream.Close();
-                        return false;
-                    }
-                    // firmware_rest is the number of bytes already written. It doubles as the
-                    // offset of the next chunk.
-                    firmware_rest += firmware_length;
-                } while (firmware_rest < firmware_filelength);
-                if (info)
-                    Console.WriteLine(".");
-                filestream.Close();
+                        Console.WriteLine(".");
+                } finally {
+                    filestream.Close();
+                }
             }
             return true;
         }
@@ -423,7 +434,7 @@ namespace sysaLia {
 
         /// <summary>
         /// Byte-count mode into memory. The copy afterwards always covers the full numberOfBytes,
-        /// including bytes never received, which stay zero.
+        /// including bytes never received, which stay zero. A failed receive returns false.
         /// </summary>
         public bool stream_getData_array(uint numberOfBytes, out byte[] byte_array) {
             FX3_Access_ms = false;
@@ -432,6 +443,8 @@ namespace sysaLia {
             FX3_Read_Array = new byte[numberOfBytes];
             byte_array = new byte[numberOfBytes];
             asyn_FX3(true);
+            if (XferFailed)
+                return false;
             try {
                 Array.Copy(FX3_Read_Array, byte_array, numberOfBytes);
             } catch (Exception) {
@@ -509,8 +522,11 @@ namespace sysaLia {
 
                 filewriter.Close();
                 filestream.Close();
-                return true;
+                return !XferFailed;
             } catch (Exception) {
+                // The file is released on failure too.
+                if (filestream != null)
+                    filestream.Close();
                 if (info)
                     Console.WriteLine("... command exception ...");
                 return false;
@@ -539,6 +555,7 @@ namespace sysaLia {
                         Array.Copy(packet, 0, FX3_Read_Array, (int)XferBytes - packetlength, FX3_IO_bytes >= XferBytes ? packetlength : (int)(packetlength + FX3_IO_bytes - XferBytes));
                 }
             } catch (Exception) {
+                XferFailed = true;
                 if (info)
                     Console.WriteLine("... command exception ...");
             }
@@ -559,6 +576,9 @@ namespace sysaLia {
                 filestream.Close();
                 return true;
             } catch (Exception) {
+                // The file is released on failure too.
+                if (filestream != null)
+                    filestream.Close();
                 if (info)
                     Console.WriteLine("... command exception ...");
                 return false;
@@ -632,6 +652,8 @@ namespace sysaLia {
             // stopXfer is checked first and is never cleared here. Once set, every later stream
             // stops at once until the caller resets it.
             if (_stopXfer)
+                return true;
+            if (XferFailed)
                 return true;
 
             if (FX3_Access_ms) {
@@ -783,6 +805,7 @@ namespace sysaLia {
             int len = 0;
 
             XferBytes = 0;
+            XferFailed = false;
             OVERLAPPED ovLapStatus = new OVERLAPPED();
 
             uint timeout;
@@ -799,7 +822,8 @@ namespace sysaLia {
 
                 // On timeout the transfer is aborted, and the event is waited for, so the slot is
                 // idle before it is finished and reused.
-                if (!DataEP.WaitForXfer(ovLapStatus.hEvent, timeout)) {
+                bool completed = DataEP.WaitForXfer(ovLapStatus.hEvent, timeout);
+                if (!completed) {
                     DataEP.Abort();
                     PInvoke.WaitForSingleObject(ovLapStatus.hEvent, timeout);
                 }
@@ -811,12 +835,20 @@ namespace sysaLia {
                         XferBytes += len;
                         handleRxData(ref xBufs[i], len);
                     }
+                } else if (completed && RxNTx) {
+                    // A receive transfer that completed with an error, as when the board is gone,
+                    // ends the stream. One that timed out is queued again.
+                    XferFailed = true;
                 }
 
                 if (RxNTx)
                     len = BufSize;
                 else {
-                    generateTxData(BufSize, out xBufs[i], out len);
+                    // The packet is copied into the pinned buffer, which the queued transfer uses.
+                    byte[] packet;
+                    generateTxData(BufSize, out packet, out len);
+                    if (len > 0)
+                        Array.Copy(packet, xBufs[i], len);
                 }
                 DataEP.BeginDataXfer(ref cBufs[i], ref xBufs[i], ref len, ref oLaps[i]);
 

@@ -4,7 +4,8 @@
 // when refused) and TCP 24942 for the raw stream. Flash is memory kept per (unit, flash id) while
 // it runs. A stream connection that sends nothing within 20 ms is sent the I/Q samples of one tone
 // at +bandwidth/8 from the last RF centre (4 bytes a sample: big-endian I, then Q); the bytes a
-// connection sends are counted and printed when it ends.
+// connection sends are counted and printed when it ends. Stop switches it off: its ports close and
+// every connection ends.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -18,6 +19,7 @@ namespace BoardStandIn {
         const int EthernetAddress = 0x00540000;
 
         readonly Dictionary<int, byte[]> flash = new Dictionary<int, byte[]>();
+        readonly List<IDisposable> sockets = new List<IDisposable>();
         double centre = 100e6, bandwidth = 10e6, gain = 10;
 
         /// <summary>Bytes that the last stream connection which sent any brought, once it ended.</summary>
@@ -34,16 +36,36 @@ namespace BoardStandIn {
             Listen(StreamPort, ServeStream);
         }
 
-        static void Listen(int port, Action<TcpClient> serve) {
+        public void Stop() {
+            lock (sockets) {
+                foreach (IDisposable socket in sockets)
+                    socket.Dispose();
+                sockets.Clear();
+            }
+        }
+
+        void Listen(int port, Action<TcpClient> serve) {
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
+            lock (sockets)
+                sockets.Add(listener.Server);
             new Thread(() => {
                 try {
                     while (true) {
                         TcpClient client = listener.AcceptTcpClient();
-                        new Thread(() => serve(client)) { IsBackground = true }.Start();
+                        lock (sockets)
+                            sockets.Add(client);
+                        new Thread(() => {
+                            try {
+                                serve(client);
+                            } catch (Exception) {
+                            }
+                            lock (sockets)
+                                sockets.Remove(client);
+                        }) { IsBackground = true }.Start();
                     }
-                } catch (SocketException) {
+                } catch (Exception) {
                 }
             }) { IsBackground = true }.Start();
         }
