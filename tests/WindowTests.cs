@@ -69,15 +69,7 @@ namespace Tests
 
         void Click(string button) { Ui(() => Get<Button>(button).PerformClick()); }
         string Terminal { get { return Ui(() => form.textBox_terminal.Text); } }
-        // the spectrum worker refills the list meanwhile; a copy that meets it counts as empty
-        PointPairList Points
-        {
-            get
-            {
-                try { return Ui(() => new PointPairList(Get<PointPairList>("chanlist"))); }
-                catch (InvalidOperationException) { return new PointPairList(); }
-            }
-        }
+        PointPairList Points { get { return Ui(() => new PointPairList(Get<PointPairList>("chanlist"))); } }
 
         static void WaitFor(Func<bool> condition)
         {
@@ -140,6 +132,21 @@ namespace Tests
             Usb(true);
             Connect(true);
             WaitFor(() => Points.Count == 512 && Math.Abs(PeakAt() - 111.95) < 0.03);
+
+            // a read that ends while the UI thread is busy changes the plot only after it
+            MethodInfo refresh = typeof(Form1).GetMethod("RefreshFFTDisplay", BindingFlags.NonPublic | BindingFlags.Instance);
+            Action idle = () => { for (int i = 0; i < 300 && Get<bool>("thread_running"); i++) Thread.Sleep(10); };
+            PointPair shown = Ui(() =>
+            {
+                idle();
+                PointPair first = Get<PointPairList>("chanlist")[0];
+                refresh.Invoke(form, new object[] { null, EventArgs.Empty });
+                idle();
+                Assert.Same(first, Get<PointPairList>("chanlist")[0]);
+                return first;
+            });
+            WaitFor(() => Ui(() => Get<PointPairList>("chanlist")[0]) != shown);
+
             Ui(() => Get<ComboBox>("comboBox_fftsize").SelectedIndex = 4);
             WaitFor(() => Points.Count == 4096 && Math.Abs(PeakAt() - 111.95) < 0.01);
         }

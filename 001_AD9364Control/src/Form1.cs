@@ -241,7 +241,7 @@ namespace AD9364_Control
                             //-----------------------------------------
                             // upadte graph size
                             //-----------------------------------------
-                            updateGraph();
+                            this.BeginInvoke((MethodInvoker)updateGraph);
                         }
                     }
                  
@@ -253,6 +253,7 @@ namespace AD9364_Control
                 }
                 catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                     //-----------------------------------------
                     // start FFT display again
                     //-----------------------------------------
@@ -312,6 +313,9 @@ namespace AD9364_Control
             if (radioButton_interface_usb.Checked) source = "usb";
             else source = textBox_interface_ip.Text;
 
+            // A timer left from an earlier run is stopped before it is replaced.
+            if (filetimer != null)
+                filetimer.Stop();
             filetimer = new System.Timers.Timer();
             filetimer.Elapsed += new ElapsedEventHandler(updateFileInfo);
             filetimer.Interval = 500; // 500 ms;
@@ -367,14 +371,16 @@ namespace AD9364_Control
                     double len = info.Length / 1000000.0;
                     len = Math.Round(len, 3);
                     label_fileinfo.Text = "Filesize: " + len + " MByte";
-
-                    // The timer stops only after file_running clears. The size shown last is
-                    // therefore read after the file thread has ended.
-                    if (!file_running) filetimer.Stop();
                 }
                 catch (Exception ex)
                 {
 
+                }
+                finally
+                {
+                    // The timer stops only after file_running clears, also when the file cannot be
+                    // read. The size shown last is therefore read after the file thread has ended.
+                    if (!file_running) filetimer.Stop();
                 }
             }
         }
@@ -552,13 +558,19 @@ namespace AD9364_Control
                             // (2) create PointerList 
                             //-----------------------------------------
                             PointPairList list = CreatePointList(samples);
-                            chanlist.Clear();
-                            chanlist.Add(list);
-                            zedGraph_FFT.Invalidate();
+                            // The plotted list is changed on the UI thread, between repaints. A
+                            // read that ends after Disconnect draws nothing.
+                            this.BeginInvoke((MethodInvoker)delegate
+                            {
+                                if (!button_connect.Text.Equals("Disconnect")) return;
+                                chanlist.Clear();
+                                chanlist.Add(list);
+                                zedGraph_FFT.Invalidate();
+                            });
                         }
                         catch (Exception ex)
                         {
-                            Console.WriteLine("ex");
+                            Console.WriteLine(ex.Message);
                         }
                         // The flag is cleared on both success and exception. Otherwise the display
                         // would stop refreshing for good.
@@ -621,11 +633,11 @@ namespace AD9364_Control
             double[] values = new double[sample_count];
 
             // This reorders the bins for display. The first half takes bins n/2-1 down to 0, and
-            // the second half takes bins n-1 downward. For n = 8: values[0..3] = ft[3,2,1,0] and
-            // values[4..6] = ft[7,6,5].
+            // the second half takes bins n-1 down to n/2. For n = 8: values[0..3] = ft[3,2,1,0] and
+            // values[4..7] = ft[7,6,5,4].
             for (int i = 0; i < sample_count / 2; i++)
                 values[i] = ft[sample_count / 2 - 1 - i];
-            for (int i = sample_count / 2; i < sample_count - 1; i++)
+            for (int i = sample_count / 2; i < sample_count; i++)
                 values[i] = ft[sample_count - 1 - (i - (sample_count / 2))];
 
             for (int i = 0; i < sample_count; i++)
