@@ -188,11 +188,11 @@ namespace sysaLia
                     Array.Copy(requestbuffer, i, tcp_packet, 0, temp);
                     tcp_para.Write(tcp_packet, 0, temp);
                     i = i + temp;
-                    // Progress dots are printed only for requests whose bytes 1 and 2 are 0x02 and
-                    // whose byte 5 is 251, 2 or 252. The request must be at least 6 bytes long, or
-                    // indexing throws and the command returns false.
-                    if (requestbuffer[1] == 0x02 && requestbuffer[2] == 0x02)
-                        if (requestbuffer[5] == 251 || requestbuffer[5] == 2 || requestbuffer[5] == 252)
+                    // Progress dots are printed only for flash writes, flash reads and direct FPGA
+                    // programming sent to the control unit. The request must be at least 6 bytes
+                    // long, or indexing throws and the command returns false.
+                    if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard)
+                        if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct || requestbuffer[5] == Protocol_Constants.cmd_readflash)
                             if (info)
                                 Console.Write(".");
                 }
@@ -208,8 +208,8 @@ namespace sysaLia
                         throw new IOException("connection closed");
                     Array.Copy(buffer, 0, receivebuffer, i, temp);
                     i = i + temp;
-                    if (requestbuffer[1] == 0x02 && requestbuffer[2] == 0x02)
-                        if (requestbuffer[5] == 251 || requestbuffer[5] == 2 || requestbuffer[5] == 252)
+                    if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard)
+                        if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct || requestbuffer[5] == Protocol_Constants.cmd_readflash)
                             if (info)
                                 Console.Write(".");
                 }
@@ -217,8 +217,8 @@ namespace sysaLia
                 // is dropped so the next command starts on a fresh one.
                 if (receivebuffer[0] != 0xAB || receivebuffer[10] != 0xBA)
                 {
-                    if (requestbuffer[1] == 0x02 && requestbuffer[2] == 0x02)
-                        if (requestbuffer[5] == 251 || requestbuffer[5] == 2 || requestbuffer[5] == 252)
+                    if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard)
+                        if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct || requestbuffer[5] == Protocol_Constants.cmd_readflash)
                             if (info)
                                 Console.WriteLine(".");
                     if (tcp_para != null)
@@ -258,13 +258,13 @@ namespace sysaLia
                         Array.Resize<Byte>(ref receivebuffer, (int)Math.Min((long)replylength, Math.Max((long)receivebuffer.Length * 2, (long)i + temp)));
                     Array.Copy(buffer, 0, receivebuffer, i, temp);
                     i = i + temp;
-                    if (requestbuffer[1] == 0x02 && requestbuffer[2] == 0x02)
-                        if (requestbuffer[5] == 251 || requestbuffer[5] == 2 || requestbuffer[5] == 252)
+                    if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard)
+                        if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct || requestbuffer[5] == Protocol_Constants.cmd_readflash)
                             if (info)
                                 Console.Write(".");
                 }
-                if (requestbuffer[1] == 0x02 && requestbuffer[2] == 0x02)
-                    if (requestbuffer[5] == 251 || requestbuffer[5] == 2 || requestbuffer[5] == 252)
+                if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard)
+                    if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct || requestbuffer[5] == Protocol_Constants.cmd_readflash)
                         if (info)
                             Console.WriteLine(".");
             }

@@ -48,7 +48,7 @@ namespace sysaLia {
 
         #region Library specific Constants
         /// <summary>
-        /// Both open methods match devices on this VID/PID pair.
+        /// Both open methods and the USB board search match devices on this VID/PID pair.
         /// </summary>
         public const int cyboot_VID = 0x04B4;                                               // EZ700 Bootloader VID 
         public const int cyboot_PID = 0x00F3;                                               // EZ700 Bootloader PID 

@@ -41,11 +41,11 @@ namespace sysaLia
         {
             // The names are matched exactly, so the match is case sensitive. Any other string
             // yields 0, which every caller treats as an invalid target.
-            if (name.Equals("user")) { return 001; }
-            if (name.Equals("conn")) { return 004; }
-            if (name.Equals("ctrl")) { return 002; }
-            if (name.Equals("data_io")) { return 003; }
-            return 000;
+            if (name.Equals("user")) { return Protocol_Constants.id_nutzer_fpga; }
+            if (name.Equals("conn")) { return Protocol_Constants.id_konnektor; }
+            if (name.Equals("ctrl")) { return Protocol_Constants.id_steuereinheit; }
+            if (name.Equals("data_io")) { return Protocol_Constants.id_daten_io; }
+            return 0;
         }
 
         /** 
@@ -197,8 +197,8 @@ namespace sysaLia
                 br.Close();
             }
 
-            // write data to flash memory (startadress can not be changed; its an int number not a byte array for convenience, it has to be 5505024)
-            if (!ctrl_writeFlashData("ctrl", 5505024, file)) { return false; }
+            // write data to flash memory (startadress can not be changed; its an int number not a byte array for convenience)
+            if (!ctrl_writeFlashData("ctrl", Protocol_Constants.flash_addr_ethernet_parameter, file)) { return false; }
             // The temporary file has a fixed name in the working directory, and the load functions
             // use the same name. Two calls running at once would overwrite each other's data.
             if (File.Exists(file)) { File.Delete(file); }
@@ -234,7 +234,7 @@ namespace sysaLia
 
             try {
                 // flash-interface: read parameter from flash 
-                if (!ctrl_readFlashData("ctrl", 5505024, 22, file)) { return false; }
+                if (!ctrl_readFlashData("ctrl", Protocol_Constants.flash_addr_ethernet_parameter, 22, file)) { return false; }
 
                 // pepare data stream to output strings
                 using (var br = new BinaryReader(File.Open(file, FileMode.Open)))
@@ -274,9 +274,9 @@ namespace sysaLia
             byte trg_id = getID(target);
             if (trg_id == 0) { Console.WriteLine("... wrong target ID ..."); return false; }
             if (!if_open) { if (prot_if.info) { Console.WriteLine("... interface not yet opened ..."); } return false; }
-            // The first argument here is the literal 0x02, not the target ID. The firmware decides
+            // The first argument here is the control unit, not the target ID. The firmware decides
             // which target's flash receives the file.
-            return prot_if.writeFlashMemory(0x02, trg_id, 0, filepath);     // write to flash commnad (fw will automatically route to flash memory of the target)
+            return prot_if.writeFlashMemory(Protocol_Constants.id_steuereinheit, trg_id, 0, filepath);     // write to flash commnad (fw will automatically route to flash memory of the target)
         }
 
         /**
@@ -290,7 +290,7 @@ namespace sysaLia
           {
             // Target "data_io" (ID 3) can only be programmed over a COM port. This is checked
             // before the general ID check, so the COM rule applies first.
-            if (!prot_if.io_if.io_interface.StartsWith("COM") && getID(target) == 3) { 
+            if (!prot_if.io_if.io_interface.StartsWith("COM") && getID(target) == Protocol_Constants.id_daten_io) { 
                 if (prot_if.info) { Console.WriteLine("... io interface configuration only by COM Port ..."); } return false; 
            }
 
@@ -640,7 +640,7 @@ namespace sysaLia
             {
                 // A board matches only when vendor ID, product ID, manufacturer string and product
                 // name prefix all agree. Any other device on the bus is ignored.
-                if (( 0x04B4 == usbDevices[devices].VendorID) && (0x00F3 == usbDevices[devices].ProductID)
+                if ((Protocol_Constants.cyboot_VID == usbDevices[devices].VendorID) && (Protocol_Constants.cyboot_PID == usbDevices[devices].ProductID)
                 && usbDevices[devices].Manufacturer.Equals("TorroVia") && usbDevices[devices].Product.StartsWith("DeltaBoard")) { dev_found++; }
             }
 
@@ -651,7 +651,7 @@ namespace sysaLia
                 dev_found = 0;
                 for (int devices = 0; devices < usbDevices.Count; devices++) 
                 {
-                if (( 0x04B4 == usbDevices[devices].VendorID) && (0x00F3 == usbDevices[devices].ProductID)
+                if ((Protocol_Constants.cyboot_VID == usbDevices[devices].VendorID) && (Protocol_Constants.cyboot_PID == usbDevices[devices].ProductID)
                 && usbDevices[devices].Manufacturer.Equals("TorroVia") && usbDevices[devices].Product.StartsWith("DeltaBoard")) {
                         // What is returned is the USB bus address of each matching device, not its
                         // index in the device list.
@@ -763,8 +763,8 @@ namespace sysaLia
                 br.Close();
             }
 
-            // write data to flash memory (startadress can not be changed; its an int number not a byte array for convenience, it has to be 5505024)
-            if (!ctrl_writeFlashData(io_interface, "ctrl", 5505024, file, info)) { return false; }
+            // write data to flash memory (startadress can not be changed; its an int number not a byte array for convenience)
+            if (!ctrl_writeFlashData(io_interface, "ctrl", Protocol_Constants.flash_addr_ethernet_parameter, file, info)) { return false; }
             // The file is removed only after a successful flash write. An earlier return leaves it
             // in place.
             if (File.Exists(file)) { File.Delete(file); }
@@ -798,7 +798,7 @@ namespace sysaLia
 
             try {
                 // flash-interface: read parameter from flash 
-                if (!ctrl_readFlashData(io_interface, "ctrl", 5505024, 22, file, info)) { return false; }
+                if (!ctrl_readFlashData(io_interface, "ctrl", Protocol_Constants.flash_addr_ethernet_parameter, 22, file, info)) { return false; }
 
                 // pepare data stream to output strings
                 using (var br = new BinaryReader(File.Open(file, FileMode.Open)))
@@ -833,7 +833,7 @@ namespace sysaLia
             if (trg_id == 0) { Console.WriteLine("... wrong target ID ..."); return false; }
             Protocol_Interface prot_if = new Protocol_Interface(io_interface, info);
             if (!prot_if.io_if.OpenInterface()) { return false; }
-            ret = prot_if.writeFlashMemory(0x02, trg_id, 0, filepath); // write to flash commnad (fw will automatically route to flash memory of the target)
+            ret = prot_if.writeFlashMemory(Protocol_Constants.id_steuereinheit, trg_id, 0, filepath); // write to flash commnad (fw will automatically route to flash memory of the target)
             if (!prot_if.io_if.CloseInterface()) { return false; }
             return ret;
         }
@@ -845,7 +845,7 @@ namespace sysaLia
         {
         try {
             // The io_interface string itself is tested here, since no instance exists.
-            if (!io_interface.StartsWith("COM") && getID(target) == 3) {
+            if (!io_interface.StartsWith("COM") && getID(target) == Protocol_Constants.id_daten_io) {
                 if (info) { Console.WriteLine("... io interface configuration only by COM Port ..."); } return false;
             }
             bool ret;
