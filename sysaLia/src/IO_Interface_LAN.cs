@@ -144,8 +144,8 @@ namespace sysaLia
             {
                 try
                 {
-                    tcpclient_para = new System.Net.Sockets.TcpClient();
-                    System.IAsyncResult result = tcpclient_para.BeginConnect(IPAddress.Parse(io_interface), tcp_port_para, null, null);
+                    tcpclient_para = new TcpClient();
+                    IAsyncResult result = tcpclient_para.BeginConnect(IPAddress.Parse(io_interface), tcp_port_para, null, null);
                     // Waits at most 500 ms for the connection. If it has not completed by then,
                     // the command fails.
                     result.AsyncWaitHandle.WaitOne(500);
@@ -544,8 +544,8 @@ namespace sysaLia
             {
                 try
                 {
-                    tcpclient_stream = new System.Net.Sockets.TcpClient();
-                    System.IAsyncResult result = tcpclient_stream.BeginConnect(IPAddress.Parse(io_interface), tcp_port_stream, null, null);
+                    tcpclient_stream = new TcpClient();
+                    IAsyncResult result = tcpclient_stream.BeginConnect(IPAddress.Parse(io_interface), tcp_port_stream, null, null);
                     // If the stream connection fails, the method returns false without moving any
                     // data.
                     result.AsyncWaitHandle.WaitOne(500);
@@ -575,7 +575,7 @@ namespace sysaLia
                     return false;
                 }
             }
-            System.Threading.Thread.Sleep(5);
+            Thread.Sleep(5);
             // Time is counted from after the connection and the 5 ms pause, not from the call.
             t0 = DateTime.Now;
             int bytesCount = 0;
@@ -585,7 +585,7 @@ namespace sysaLia
                 {	// Receive Data
                     try
                     {
-                        bytesCount = tcp_stream.Read(Buffer, 0,(int) Buffer.Length);
+                        bytesCount = tcp_stream.Read(Buffer, 0, Buffer.Length);
                         // Counted before handleRxData, which relies on this already including the
                         // current packet.
                         XferBytes += bytesCount;
@@ -626,7 +626,7 @@ namespace sysaLia
             }
             // The stream connection is closed after every transfer, so each new transfer
             // reconnects.
-            System.Threading.Thread.Sleep(1);
+            Thread.Sleep(1);
             try
             {
                 if (tcp_stream != null)

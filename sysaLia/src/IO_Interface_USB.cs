@@ -107,9 +107,9 @@ namespace sysaLia {
                         // ... oder nehme den über die Schnittstellenbezeichung ausgewählten Controller;
                         // ... dazu unterscheide ich je nach angegebener Bezeichung zwischen Portbeschreibung (usb_port) oder Indexbeschreibung (usb)
                         if (io_interface.Equals("usb") || (io_interface.StartsWith("usb_port") && 
-                                                           System.Convert.ToByte(io_interface.Remove(0, 8)) == usb.USBAddress) ||    
+                                                           Convert.ToByte(io_interface.Remove(0, 8)) == usb.USBAddress) ||    
                                 (io_interface.StartsWith("usb") && !io_interface.StartsWith("usb_port") && 
-                                            System.Convert.ToByte(io_interface.Remove(0, 3)) == index)) {
+                                            Convert.ToByte(io_interface.Remove(0, 3)) == index)) {
 
                             // ... Endpoint Config
                             CtrlEP_Out = usb.EndPointOf(Protocol_Constants.CtrlEP_Out_Nr);
@@ -382,14 +382,13 @@ namespace sysaLia {
                         // The final read is rounded up to a multiple of 4. For example, 13
                         // remaining bytes become a 16-byte request, and the count is clipped back
                         // to 13 after the read.
-                        if (((float)datalen / 4) % 1 != 0) {
+                        if (datalen % 4 != 0) {
                             datalen = ((datalen / 4) + 1) * 4;
                         }
                         rxDataLengthFix = true;
                     }
 
-                    bool bo = CtrlEP_In.XferData(ref rxBuffer, ref datalen);
-                    if (!bo) {
+                    if (!CtrlEP_In.XferData(ref rxBuffer, ref datalen)) {
 
                         if (requestbuffer[1] == Protocol_Constants.id_steuereinheit && requestbuffer[2] == Protocol_Constants.id_deltaboard) {
                             if (requestbuffer[5] == Protocol_Constants.cmd_writeflash || requestbuffer[5] == Protocol_Constants.cmd_ctrl_rekonf_direct ||
@@ -725,15 +724,12 @@ namespace sysaLia {
         /// <param name="oLaps">contains overlapped buffer for asynchored usb data transfer</param>
         /// <param name="pktsInfo">contains information structure for ISO usb data transfer, here: not valid</param>
         public unsafe void LockNLoad(byte[][] cBufs, byte[][] xBufs, byte[][] oLaps, ISO_PKT_INFO[][] pktsInfo) {
-            int j = 0;
-            int n;
-
             GCHandle[] pinnedControl = new GCHandle[QueueSize];
             GCHandle[] pinnedData = new GCHandle[QueueSize];
             GCHandle[] pinnedInfos = new GCHandle[QueueSize];
             GCHandle[] pinnedOvlp = new GCHandle[QueueSize];
 
-            for (; j < QueueSize; j++) {
+            for (int j = 0; j < QueueSize; j++) {
                 // The control buffer holds 38 bytes plus room for the payload when the endpoint
                 // uses buffered mode.
                 cBufs[j] = new byte[38 + (DataEP.XferMode == XMODE.BUFFERED ? BufSize : 0)];
@@ -752,10 +748,9 @@ namespace sysaLia {
                 pinnedOvlp[j] = GCHandle.Alloc(oLaps[j], GCHandleType.Pinned);
 
                 // Setup overlap structure with Windows event:
-                OVERLAPPED ovLapStatus = new OVERLAPPED();
                 // The struct is read from the pinned bytes, given a new event, and written back.
                 // The event must live in the pinned buffer the driver signals.
-                ovLapStatus = (OVERLAPPED)Marshal.PtrToStructure(pinnedOvlp[j].AddrOfPinnedObject(), typeof(OVERLAPPED));
+                OVERLAPPED ovLapStatus = (OVERLAPPED)Marshal.PtrToStructure(pinnedOvlp[j].AddrOfPinnedObject(), typeof(OVERLAPPED));
 
                 ovLapStatus.hEvent = PInvoke.CreateEvent(0, 0, 0, 0);
 
@@ -779,8 +774,7 @@ namespace sysaLia {
             // endpoint, so no pending transfer still refers to them.
             XferData(cBufs, xBufs, oLaps, pktsInfo, pinnedOvlp);
 
-            n = 0;
-            for (; n < QueueSize; n++) {
+            for (int n = 0; n < QueueSize; n++) {
                 OVERLAPPED ovLapStatus = (OVERLAPPED)Marshal.PtrToStructure(pinnedOvlp[n].AddrOfPinnedObject(), typeof(OVERLAPPED));
                 PInvoke.CloseHandle(ovLapStatus.hEvent);  // Done with the hEvent. Close it!
 

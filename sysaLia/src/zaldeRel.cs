@@ -82,7 +82,7 @@ namespace sysaLia
             // stream_readData_start or stream_writeData_start leaves its loop. The short sleep
             // gives it time to notice before the interface goes away.
             prot_if.io_if.stopXfer = true;          // to be really sure; this is done even if no streaming process was running before
-            System.Threading.Thread.Sleep(10);
+            Thread.Sleep(10);
             if_open = !prot_if.io_if.CloseInterface();
             return !if_open;
         }
@@ -391,7 +391,7 @@ namespace sysaLia
                 this.read_started = false;
                 // This short wait is all the stop waits; the thread may still be finishing
                 // afterwards.
-                System.Threading.Thread.Sleep(10);
+                Thread.Sleep(10);
                 return true;
             }
             else
@@ -444,7 +444,7 @@ namespace sysaLia
                 // stopXfer flag.
                 prot_if.io_if.stopXfer = true;
                 this.write_started = false;
-                System.Threading.Thread.Sleep(10);
+                Thread.Sleep(10);
                 return true;
             }
             else
@@ -470,9 +470,6 @@ namespace sysaLia
                 if (!if_open) { if(prot_if.info) { Console.WriteLine("... interface not yet opened ..."); } return false; }
                 else
                 {
-                    // This pre-sized array is replaced by the one returned through the out
-                    // parameter of stream_getData_array.
-                    value_array = new byte[numberOfBytes];
                     return prot_if.io_if.stream_getData_array(numberOfBytes, out value_array);
                 }
             }
@@ -914,8 +911,6 @@ namespace sysaLia
                 bool ret;
                 Protocol_Interface prot_if = new Protocol_Interface(stream_interface, info);
                 if (!prot_if.io_if.OpenInterface()) { return false; }
-                // The array is replaced by the out value of stream_getData_array.
-                value_array = new byte[numberOfBytes];
                 ret = prot_if.io_if.stream_getData_array(numberOfBytes, out value_array);
                 if (!prot_if.io_if.CloseInterface()) { return false; }
                 return ret;
