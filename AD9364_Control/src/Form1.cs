@@ -20,17 +20,11 @@ namespace AD9364_Control
         double bandwidth;
         double gain;
 
-        decimal ad_center;
-        decimal ad_bandwidth;
-        decimal ad_gain;
-        int ad_direction;
-
         TextWriter _writer = null;
         System.Timers.Timer ffttimer = null;
         System.Timers.Timer filetimer = null;
         Thread cmd_thread = null;
         Thread file_thread = null;
-        double bandwidth_saved = 0;
         bool thread_running = false;
         bool file_running = false;
 
@@ -98,7 +92,7 @@ namespace AD9364_Control
         // ---------------------------------------------------------------------
         // FormClosing
         // ---------------------------------------------------------------------
-        private void Form1_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
+        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
             //-----------------------------------------
             // stop timer
@@ -207,7 +201,6 @@ namespace AD9364_Control
             double reached_frequency = 0;
             double reached_bandwidth = 0;
             double reached_gain = 0;
-            int direction = comboBox_ad_direction.SelectedIndex;
 
             center_frequency = (double)numericUpDown_ad_center.Value;
             bandwidth = (double)numericUpDown_ad_bandwidth.Value;
@@ -393,9 +386,9 @@ namespace AD9364_Control
             myPane = zgc.GraphPane; // get the GraphPane object from the ZedGraphControl
 
             // Set the GraphPane title
-            myPane.Border.Color = System.Drawing.Color.Transparent;
-            myPane.Chart.Fill = new Fill(System.Drawing.SystemColors.Control);
-            myPane.Fill = new Fill(System.Drawing.SystemColors.Control);
+            myPane.Border.Color = Color.Transparent;
+            myPane.Chart.Fill = new Fill(SystemColors.Control);
+            myPane.Fill = new Fill(SystemColors.Control);
             myPane.Title.Text = "";
 
             // Set the titles and axis labels
@@ -415,7 +408,7 @@ namespace AD9364_Control
             chanlist = new PointPairList();
             // The curve is bound to chanlist itself. Clearing and refilling that list changes the
             // plot without adding a new curve.
-            LineItem channel = myPane.AddCurve("", chanlist, Color.Red, SymbolType.None);
+            myPane.AddCurve("", chanlist, Color.Red, SymbolType.None);
 
             // Y-min and Y-max of plot
             myPane.YAxis.Scale.Min = -20; 
@@ -476,7 +469,7 @@ namespace AD9364_Control
             // zooms.
             CursorInfo = new TextObj(text, 0.03f, 0.08f, CoordType.ChartFraction,
                         AlignH.Left, AlignV.Bottom);
-            CursorInfo.FontSpec.StringAlignment = System.Drawing.StringAlignment.Near;
+            CursorInfo.FontSpec.StringAlignment = StringAlignment.Near;
 
             myPane.GraphObjList.Add(CursorInfo);
 
@@ -527,12 +520,6 @@ namespace AD9364_Control
                 thread_running = true;
                 Thread.Sleep(100);
 
-                bool direction;
-                if (comboBox_ad_direction.SelectedIndex == 0) 
-                    direction = true;
-                else 
-                    direction = false;
-                
                 // The combo holds the number of complex samples, and the device call is given a
                 // byte count of 4 bytes per sample. For example, "512" requests 2048 bytes, which
                 // become 512 points in CreatePointList.
@@ -659,7 +646,7 @@ namespace AD9364_Control
             int n = inputReal.Length;
 
             // If n is a power of 2, then ld is an integer (_without_ decimals)
-            double ld = Math.Log((double) n) / Math.Log(2.0);
+            double ld = Math.Log(n) / Math.Log(2.0);
 
             // here I check if n is a power of 2. If exist decimals in ld, I quit from the function returning null.
             if (((int) ld) - ld != 0) 
@@ -672,8 +659,8 @@ namespace AD9364_Control
             // declaration and initialization of the variables
             // ld should be an integer, actually, so I don't lose nothing here
             int nu = (int) ld;
-            int n2 = (int) (n / 2);
-            int nu1 = (int) (nu - 1);
+            int n2 = n / 2;
+            int nu1 = nu - 1;
             double[] xReal = new double[n];
             double[] xImag = new double[n];
             double tReal, tImag, p, arg, cos, sin;
@@ -692,8 +679,6 @@ namespace AD9364_Control
 
             // first phase - calculation
             int k = 0;
-            int le, le2;
-            double ur, ui, wr, wi, xr, xi;
             for (int l = 1; l <= nu; l++)
             {      
                 while (k < n)
@@ -722,7 +707,7 @@ namespace AD9364_Control
                     k = 0;
                     --nu1;
                     // Each stage halves the butterfly span, from n/2 down to 1 over nu stages.
-                    n2 = (int) (n2 / 2);
+                    n2 = n2 / 2;
                     
             }
 
