@@ -6,7 +6,7 @@ using static Tests.TestBoard;
 
 namespace Tests
 {
-    /// <summary>The board library's jobs over Ethernet, each as the instance and the static call.</summary>
+    /// <summary>What the board library does over Ethernet, each as the instance and the static call.</summary>
     public class LibraryTests
     {
         public LibraryTests()

@@ -11,7 +11,7 @@ using static Tests.TestBoard;
 
 namespace Tests
 {
-    /// <summary>The window's jobs: Form1 made as Main makes it, driven through its controls.</summary>
+    /// <summary>What the window does: Form1 made as Main makes it, driven through its controls.</summary>
     public class WindowTests : IDisposable
     {
         static readonly Control ui = StartUiThread();
